@@ -171,6 +171,7 @@ public class EntityTurretScript : EntityDamageable
 		World.StatScore += 100;
 
 		World.CreateExplosion(Entity.ObjectC.transform.position);
+		World.CreateTurretSmoke(Entity.ObjectC.transform.position, Quaternion.identity);
 		World.JitterShip((1 - Mathf.Min(1, Entity.RelativePlayerDistance3D / 50)) * 15);
 		Entity.Destroy();
 		// A new turret replaces each one destroyed, so the count stays constant.

@@ -2053,6 +2053,8 @@ public class WorldScript : MonoBehaviour {
 		return strike;
 	}
 
+	public WorldEntity CreateExplosion(Vector3 pos) => CreateExplosion(pos, Quaternion.identity);
+
 	public WorldEntity CreateExplosion(Vector3 pos, Quaternion rot) {
 		var explosion = new WorldEntity(this, PrefabExplosion, null, null, pos, rot);
 		Entities.Add(explosion);
