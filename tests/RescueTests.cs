@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Pilot rescue and the level exit (issue 6), on a level set up directly on the flat terrain.
+/// Pilot rescue and the level exit (issue 6), on a level set up directly on the placeholder terrain.
 /// </summary>
 public class RescueTests : GameTest
 {
@@ -33,11 +33,27 @@ public class RescueTests : GameTest
   [Fact]
   public void PilotWalksOverKnocksAtTheShutAirlockAndClimbsIn()
   {
-    Common.DebugMode = true;
+    // The ground rises 0.05 a unit eastward.
+    var data = World.TerrainMain.terrainData;
+    int n = data.heightmapResolution;
+    var heights = new float[n, n];
+    for (int z = 0; z < n; z++)
+      for (int x = 0; x < n; x++)
+        heights[z, x] = 0.25f * x / (n - 1);
+    data.SetHeights(0, 0, heights);
     var ship = LandBesideShip(5);
     Assert.Equal(EntityCrashedShipScript.PopulationLevel.Pilot, ship.Populated);
     Play("screen");
     Assert.Contains("CockpitTextPilotRange: <mspace=1.85em>2</mspace> km", Log);
+    // Within 2 km the pilot light blinks.
+    World.CockpitLightGoodOn = Color.green;
+    var seen = new System.Collections.Generic.HashSet<Color>();
+    for (int i = 0; i < 20; i++)
+    {
+      Play("wait 0.0333");
+      seen.Add(World.CockpitLightPilot.GetComponent<UnityEngine.UI.Image>().color);
+    }
+    Assert.Equal(2, seen.Count);
 
     Play("press Systems\nwait 0.1");
     var pilot = Assert.Single(Pilots);
@@ -45,14 +61,20 @@ public class RescueTests : GameTest
     float start = pilot.Entity.RelativePlayerDistance2D;
     Play("wait 1");
     Assert.InRange(start - pilot.Entity.RelativePlayerDistance2D, 0.5f, 1.5f);
+    Vector3 at = pilot.Entity.Position;
+    Assert.Equal(World.TerrainMain.SampleHeight(at), at.y, 3);
     Assert.True(World.AudioPilotWorldStep.All(s => s.isPlaying), "each step sound played in turn");
 
-    // At the shut airlock he knocks now and then, and waits.
+    // At the shut airlock he knocks now and then (every 2 s), and waits.
     Play("wait 5");
     Assert.True(pilot.Entity.RelativePlayerDistance2D <= pilot.AirlockRange);
-    Assert.True(World.AudioPilotKnock.isPlaying);
     World.AudioPilotKnock.Stop();
-    Play("wait 2.5");
+    for (int i = 0; i < 70 && !World.AudioPilotKnock.isPlaying; i++)
+      Play("wait 0.0333");
+    World.AudioPilotKnock.Stop();
+    Play("wait 1.5");
+    Assert.False(World.AudioPilotKnock.isPlaying);
+    Play("wait 1");
     Assert.True(World.AudioPilotKnock.isPlaying, "knocks again");
     Assert.Single(Pilots);
     Assert.Equal(0, World.StatPilotsRescued);
