@@ -192,7 +192,7 @@ public class MenuTests : GameTest
       RunCommand(command);
     string output = World.ConsoleOutput.text;
     Assert.Contains("> <color=yellow>nonsense</color>", output);
-    Assert.Contains("Fractalus version", output);
+    Assert.Contains("version <color=lime>" + Common.Version, output);
     Assert.Contains("Unknown command 'nonsense'", output);
     Assert.Contains("Usage:</color> edge (on/off)", output);
     Assert.Contains("lat=<color=green>12.5", output);

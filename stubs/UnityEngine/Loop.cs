@@ -13,10 +13,8 @@ namespace UnityEngine
     {
         static float scale = 1f;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float fixedTime { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
     }
 
@@ -68,14 +66,12 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
             "[{0:0.00}] {1}", Time.time, message == null ? "Null" : Convert.ToString(message, CultureInfo.InvariantCulture)));
 
-        public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) => Log(message);
     }
 
     public static class Application
     {
         public static string persistentDataPath => StandIn.Engine.PersistentDataPath;
-        public static bool isEditor => false;
         public static void Quit() => StandIn.Engine.QuitRequested = true;
     }
 }
@@ -105,14 +101,12 @@ namespace UnityEngine.StandIn
             delayedDestroy.Clear();
             Terrain.registry.Clear();
             inFrame = false;
-            Time.deltaTime = Time.unscaledDeltaTime = Time.time = Time.fixedTime = 0f;
-            Time.frameCount = 0;
+            Time.deltaTime = Time.time = Time.fixedTime = 0f;
             Time.timeScale = 1f;
             InputState.Clear();
             RenderSettings.fog = false;
             RenderSettings.fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
             Cursor.visible = true;
-            Cursor.lockState = CursorLockMode.None;
             AudioListener.volume = 1f;
             EventSystems.EventSystem.current = null;
             QuitRequested = false;
@@ -126,11 +120,9 @@ namespace UnityEngine.StandIn
             inFrame = true;
             try
             {
-                Time.unscaledDeltaTime = step;
                 Time.deltaTime = step * Time.timeScale;
                 Time.time += Time.deltaTime;
                 Time.fixedTime += Time.deltaTime;
-                Time.frameCount++;
                 InputState.BeginFrame();
 
                 MonoBehaviour[] snapshot = behaviours.ToArray();

@@ -363,7 +363,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -465,13 +464,6 @@ namespace UnityEngine
         public void Translate(float x, float y, float z, Space relativeTo = Space.Self) =>
             Translate(new Vector3(x, y, z), relativeTo);
 
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
     }
 
     public class RectTransform : Transform
@@ -493,7 +485,4 @@ namespace UnityEngine
         public readonly string header;
         public HeaderAttribute(string header) { this.header = header; }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 }

@@ -35,13 +35,10 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => properties.TryGetValue("_MainTex", out object t) ? (Texture)t : null; set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => properties.TryGetValue(name, out object c) && c is Color color ? color : new Color(0f, 0f, 0f, 0f);
-        public void SetTexture(string name, Texture value) => properties[name] = value;
-        public void SetFloat(string name, float value) => properties[name] = value;
     }
 
     public class Renderer : Component
@@ -50,7 +47,6 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get => shared; set { shared = value; instanced = false; } }
 
         // The first read gives this renderer its own copy, as in Unity.
         public Material material
@@ -77,8 +73,6 @@ namespace UnityEngine
         }
     }
 
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
-
     public class Texture : Object
     {
         internal int w, h;
@@ -90,9 +84,7 @@ namespace UnityEngine
     {
         Color[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height)
         {
             w = width;
             h = height;
@@ -102,17 +94,8 @@ namespace UnityEngine
         internal override void AfterCopy() => pixels = (Color[])pixels.Clone();
 
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         int Index(int x, int y) => Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1);
 
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != pixels.Length)
-                throw new ArgumentException("Texture2D.SetPixels: array size must be width * height");
-            Array.Copy(colors, pixels, pixels.Length);
-        }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
     }
 
@@ -144,12 +127,10 @@ namespace UnityEngine
         public void Stop() => isPlaying = false;
     }
 
-    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {
         float vol = 1f;
-        public AudioClip clip { get; set; }
         public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
         public float pitch { get; set; } = 1f;
         public float time { get; set; }
@@ -182,12 +163,10 @@ namespace UnityEngine
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     public static class ScreenCapture

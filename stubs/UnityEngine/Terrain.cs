@@ -33,9 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public float GetHeight(int x, int y) =>
-            heights[Mathf.Clamp(y, 0, heightRes - 1), Mathf.Clamp(x, 0, heightRes - 1)] * size.y;
-
         // heights[row (z), column (x)], values 0..1.
         public void SetHeights(int xBase, int yBase, float[,] values)
         {
@@ -135,8 +132,6 @@ namespace UnityEngine
         internal override void OnAttached() => registry.Add(this);
         internal override void OnDetached() => registry.Remove(this);
 
-        public Vector3 GetPosition() => transform.position;
-        public void Flush() { }
 
         // Height above the terrain's own y, bilinear over the heightmap, clamped to the tile.
         public float SampleHeight(Vector3 worldPosition)

@@ -15,12 +15,10 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -82,7 +80,6 @@ namespace UnityEngine.UI
     {
         string value = "";
         public string text { get => value; set => this.value = value ?? ""; }
-        public bool isFocused => EventSystem.current.currentSelectedGameObject == gameObject;
         public void ActivateInputField() => Select();
     }
 }
