@@ -26,7 +26,7 @@ public class TitleMode : Mode
 
     menu = new MenuHandler(World, this, World.TitleCanvas.gameObject, -40);
     rootMenu = new MenuGroup();
-    rootMenu.Items.Add(new MenuGroupItem { ID = "start", Text = "Start", Type = MenuGroupItemType.Button, Callback = (item, action) => World.ActiveMode = new DockedMode(World) });
+    rootMenu.Items.Add(new MenuGroupItem { ID = "start", Text = "Start", Type = MenuGroupItemType.Button, Callback = (item, action) => { World.StatScore = 0; World.ActiveMode = new DockedMode(World); } });
     rootMenu.Items.Add(new MenuGroupItem { ID = "options", Text = "Options", Type = MenuGroupItemType.Button, Callback = (item, action) => World.ActiveMode = new OptionsMode(World, this) });
     rootMenu.Items.Add(new MenuGroupItem { ID = "help", Text = "Help", Type = MenuGroupItemType.Button, Callback = (item, action) => World.ActiveMode = new HelpMode(World, this) });
     rootMenu.Items.Add(new MenuGroupItem { ID = "quit", Text = "Quit", Type = MenuGroupItemType.Button, Callback = (item, action) => Application.Quit() });

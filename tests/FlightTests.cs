@@ -186,6 +186,9 @@ public class FlightTests : GameTest
   public void ShipLostCrashesAndReturnsToTheTitle()
   {
     Fly(0, 5, 0);
+    World.PlaceTurret(40, 40);
+    Play("wait 0.1");
+    Alive<EntityTurretScript>()[0].Damage(null, 1000);
     Command("damage 6000");
     Assert.True(World.ShipDestroyed);
     Assert.Equal("Ship Energy Depleted", Bad);
@@ -194,6 +197,13 @@ public class FlightTests : GameTest
     Play("wait 3");
     Assert.IsType<ManualMode>(World.ActiveMode);
     WaitForMode<TitleMode>(4);
+
+    // A new game starts from score 0.
+    Assert.Equal(100, World.StatScore);
+    Play("wait 0.5\nclick Start\nwait 0.5\npress Submit");
+    WaitForMode<LevelEntryMode>(120);
+    Play("wait 0.1");
+    Assert.Equal("<mspace=1.85em>0</mspace>", World.CockpitTextScore.text);
   }
 
   [Fact]

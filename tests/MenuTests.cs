@@ -169,7 +169,9 @@ public class MenuTests : GameTest
   [Fact]
   public void DockedLevelStaysWithinOneToSixteen()
   {
-    Play("wait 1\nclick Start\naxis Vertical -1\nwait 0.1");
+    Play("wait 1\nclick Start");
+    Assert.Equal("01", World.LaunchDoorLevelNum.text);
+    Play("axis Vertical -1\nwait 0.1");
     Assert.Equal("02", World.LaunchDoorLevelNum.text);
     Play("wait 4");
     Assert.Equal(16, World.WorldLevel);

@@ -124,6 +124,9 @@ namespace Player
             GameObject help;
             if (byField.TryGetValue("HelpPanel", out help))
                 AddChild(help.transform, "HelpText", true).AddComponent<Text>().text = HelpText;
+            // The launch door shows the level the game starts at until the level first changes.
+            if (world.LaunchDoorLevelNum != null)
+                world.LaunchDoorLevelNum.text = world.WorldLevel.ToString("d2");
             GameObject preload;
             if (byField.TryGetValue("PreloadItemsContainer", out preload))
                 for (int i = 1; i <= 5; i++)
