@@ -48,14 +48,13 @@ public class LandingMode : AtmosphereMode
 
 		// Adjust thrust
 		World.InputVelocity = 0.1f;		
-		// Descent is slowest near the ground, but the 0.5 to 1.0 band sinks faster (-0.75) than
-		// the band above it (-0.5).
+		// Descent slows step by step as the ground comes nearer.
 		if (World.GroundDistance > 5.0f) World.InputVerticalThrust = -3.0f;
 		else if (World.GroundDistance > 4.0f) World.InputVerticalThrust = -2.5f;
 		else if (World.GroundDistance > 3.0f) World.InputVerticalThrust = -2.0f;
 		else if (World.GroundDistance > 2.0f) World.InputVerticalThrust = -1.0f;
-		else if (World.GroundDistance > 1.0f) World.InputVerticalThrust = -0.5f;
-		else if (World.GroundDistance > 0.5f) World.InputVerticalThrust = -0.75f;
+		else if (World.GroundDistance > 1.0f) World.InputVerticalThrust = -0.75f;
+		else if (World.GroundDistance > 0.5f) World.InputVerticalThrust = -0.5f;
 		else if (World.GroundDistance > 0.25f) World.InputVerticalThrust = -0.25f;
 		else if (World.GroundDistance > 0.1f) World.InputVerticalThrust = -0.125f;
 		else World.InputVerticalThrust = -0.0625f;

@@ -970,9 +970,9 @@ public class WorldScript : MonoBehaviour {
 						break;
 					}
 					PrimaryCamera.transform.position = new Vector3(
-						float.Parse(args[0]),
-						float.Parse(args[1]),
-						float.Parse(args[2])
+						float.Parse(args[0], CultureInfo.InvariantCulture),
+						float.Parse(args[1], CultureInfo.InvariantCulture),
+						float.Parse(args[2], CultureInfo.InvariantCulture)
 					);
 					break;
 				case "spawn":
@@ -994,9 +994,9 @@ public class WorldScript : MonoBehaviour {
 							y = UnityEngine.Random.Range(0, 40f);
 						}
 						if (args.Length == 4) {
-							x = float.Parse(args[1]);
-							y = float.Parse(args[2]);
-							z = float.Parse(args[3]);
+							x = float.Parse(args[1], CultureInfo.InvariantCulture);
+							y = float.Parse(args[2], CultureInfo.InvariantCulture);
+							z = float.Parse(args[3], CultureInfo.InvariantCulture);
 							if (y < TerrainMain.SampleHeight(new Vector3(x, 0, z))) {
 								y = TerrainMain.SampleHeight(new Vector3(x, 0, z)) + 0.5f;
 							}
@@ -1067,7 +1067,7 @@ public class WorldScript : MonoBehaviour {
 					break;
 				case "energy":
 					if (args.Length == 1) {
-						ShipEnergy = float.Parse(args[0]);
+						ShipEnergy = float.Parse(args[0], CultureInfo.InvariantCulture);
 					} else {
 						ShipEnergy = ShipMaxEnergy;
 					}
@@ -1128,7 +1128,7 @@ public class WorldScript : MonoBehaviour {
 						PrintConsole("<color=red>Usage:</color> damage (amount)");
 						break;
 					}
-					DamageShip(float.Parse(args[0]), false);
+					DamageShip(float.Parse(args[0], CultureInfo.InvariantCulture), false);
 					break;
 				case "debug":
 					if (args.Length != 1) {
@@ -1256,7 +1256,7 @@ public class WorldScript : MonoBehaviour {
 					break;
 				case "lat":
 					if (args.Length == 1) {
-						Latitude = float.Parse(args[0]);
+						Latitude = float.Parse(args[0], CultureInfo.InvariantCulture);
 					}
 					PrintConsole("lat=<color=green>" + Latitude + "</color>");
 					break;
@@ -1274,16 +1274,16 @@ public class WorldScript : MonoBehaviour {
 						break;
 					}
 					PrimaryCamera.transform.position = new Vector3(
-						float.Parse(args[0]),
-						float.Parse(args[1]),
-						float.Parse(args[2])
+						float.Parse(args[0], CultureInfo.InvariantCulture),
+						float.Parse(args[1], CultureInfo.InvariantCulture),
+						float.Parse(args[2], CultureInfo.InvariantCulture)
 					);
 					PrimaryCamera.transform.forward = new Vector3(
-						float.Parse(args[3]),
-						float.Parse(args[4]),
-						float.Parse(args[5])
+						float.Parse(args[3], CultureInfo.InvariantCulture),
+						float.Parse(args[4], CultureInfo.InvariantCulture),
+						float.Parse(args[5], CultureInfo.InvariantCulture)
 					);
-					TimeOfDay = float.Parse(args[6]);
+					TimeOfDay = float.Parse(args[6], CultureInfo.InvariantCulture);
 					TakeScreenshot = true;
 					if (activeMode is ConsoleMode) {
 						ActiveMode = ((ConsoleMode)activeMode).PriorMode;
@@ -1829,7 +1829,7 @@ public class WorldScript : MonoBehaviour {
 		}
 		Vector3 targetPosition = new Vector3(x, y, z);
 		// When every try fails, nothing is spawned and Vector3.zero is returned.
-		if (tries <= 0) {
+		if (tries < 0) {
 			Debug.Log(string.Format("Couldn't spawn turret far enough away from other turrets at {0}", targetPosition));
 			return Vector3.zero;
 		}
@@ -1875,7 +1875,7 @@ public class WorldScript : MonoBehaviour {
 		Vector3 targetPosition = new Vector3(x, y, z);
 		// Unlike turrets, a crashed ship is still spawned at the last candidate when no ideal spot
 		// was found.
-		if (tries <= 0) {
+		if (tries < 0) {
 			Debug.Log(string.Format("Couldn't spawn crashed ship in ideal conditions {0}", targetPosition));
 		}
 		CreateCrashedShip(targetPosition);

@@ -162,7 +162,17 @@ public class FlightTests : GameTest
     Fly(0, 4, 0);
     Play("press Land/Launch");
     Assert.IsType<LandingMode>(World.ActiveMode);
-    WaitForMode<LandedMode>(10);
+    // The descent only slows as the ground comes nearer.
+    Play("wait 0.0333");
+    float thrust = World.InputVerticalThrust;
+    WaitWhile(() =>
+    {
+      Assert.True(World.InputVerticalThrust >= thrust);
+      thrust = World.InputVerticalThrust;
+      return World.ActiveMode is LandingMode;
+    }, 10);
+    Assert.Equal(-0.25f, thrust);
+    Assert.IsType<LandedMode>(World.ActiveMode);
     Assert.Equal("Landed", Good);
 
     var answers = new[]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -202,7 +203,12 @@ public class MenuTests : GameTest
     Assert.True(World.DebugCanvas.gameObject.activeSelf);
 
     // Up in the sky, pitching while landing: the console keeps the controls as they were.
-    RunCommand("tp 0 30 0");
+    // Decimals are read the same with a comma decimal separator.
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+    RunCommand("tp 0.5 30 0");
+    CultureInfo.CurrentCulture = culture;
+    Assert.Equal(0.5f, World.PrimaryCamera.transform.position.x);
     RunCommand("mode landing");
     Play("axis Vertical 1\nwait 0.3");
     float pitch = World.InputPitch;
