@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // AMB Bolt Entity: the ship's weapon. Flies straight on through the wrapped world and explodes at
 // the ground or beside a damageable entity.
 

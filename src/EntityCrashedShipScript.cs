@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Crashed Ship Entity: holds a stranded pilot, who comes out when the player lands beside it
 
 public class EntityCrashedShipScript : WorldEntityBehaviour

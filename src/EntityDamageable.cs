@@ -1,4 +1,3 @@
-// == FILE OVERVIEW ==
 // Damageable Entity: an entity with health, destroyed once when its health runs out
 
 public abstract class EntityDamageable : WorldEntityBehaviour

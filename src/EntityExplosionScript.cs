@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Explosion Entity: plays its particles (its sound is started by WorldScript.CreateExplosion) and
 // is removed after its life
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Laser Beam Entity: a turret's shot, stretched from Origin to Target and thinning out over its
 // short life
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Laser Bolt Entity: flies straight on through the wrapped world and leaves a laser strike where it
 // meets the ground
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Laser Strike Entity: the mark a laser bolt leaves on the ground, removed after its life
 
 public class EntityLaserStrikeScript : WorldEntityBehaviour

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Pilot Marker Entity: a rescued pilot walking over the ground to the landed ship's airlock
 
 public class EntityPilotMarkerScript : EntityDamageable

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Saucer Entity
 
 public class EntitySaucerScript : EntityDamageable

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Turret Entity
 
 public class EntityTurretScript : EntityDamageable

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Turret Smoke Entity
 
 public class EntityTurretSmokeScript : WorldEntityBehaviour

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // World Entity: one thing in the wrapped world, held as nine copies of its prefab (the centre copy
 // and one in each neighbouring copy of the world), with an optional radar marker and viewscreen copy
 

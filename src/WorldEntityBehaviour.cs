@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// == FILE OVERVIEW ==
 // Generic World Behaviour
 
 public abstract class WorldEntityBehaviour : MonoBehaviour

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Flight and combat (issue 5): manual flight, the weapon, turrets and saucers, landing and
+/// Flight and combat: manual flight, the weapon, turrets and saucers, landing and
 /// launching, the ship lost; on a level set up directly on the blank flat terrain.
 /// </summary>
 public class FlightTests : GameTest

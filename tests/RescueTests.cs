@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Pilot rescue and the level exit (issue 6), on a level set up directly on the placeholder terrain.
+/// Pilot rescue and the level exit, on a level set up directly on the placeholder terrain.
 /// </summary>
 public class RescueTests : GameTest
 {
