@@ -112,9 +112,9 @@ public class DockExitMode : NonAtmosphereMode
     else if (ModeTime > 5f)
     {
       // Speed grows by 40 per second after 5 seconds, capped at 3.75 times ShipMaxSpeed.
-      float lateralForce = Mathf.Min((World.ShipMaxSpeed / 2) + World.ShipMaxSpeed * 3.25f, (ModeTime - 5f) * 40.0f);
-      World.SetAudioShipEngine(0.75f, lateralForce * 0.15f);
-      World.PrimaryCamera.transform.position += new Vector3(Time.deltaTime * lateralForce, 0, 0);
+      float tunnelSpeed = Mathf.Min((World.ShipMaxSpeed / 2) + World.ShipMaxSpeed * 3.25f, (ModeTime - 5f) * 40.0f);
+      World.SetAudioShipEngine(0.75f, tunnelSpeed * 0.15f);
+      World.PrimaryCamera.transform.position += new Vector3(Time.deltaTime * tunnelSpeed, 0, 0);
       World.JitterShip(0.025f);
     }
   }

@@ -27,13 +27,13 @@ public class LandingMode : AtmosphereMode
 		World.InputPitch = (WorldSettings.Controls.InvertY ? -Input.GetAxis("Vertical") : Input.GetAxis("Vertical")) * 0.75f;
 		
 		// Try to level out
-		Vector3 viewUp = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.forward) - World.PrimaryCamera.transform.position;
+		Vector3 viewForward = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.forward) - World.PrimaryCamera.transform.position;
 		Vector3 viewRight = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.right) - World.PrimaryCamera.transform.position;		
-		if (viewUp.y > 0)
+		if (viewForward.y > 0)
 		{
 			World.InputPitch += 0.4f;
 		}
-		else if (viewUp.y < 0)
+		else if (viewForward.y < 0)
 		{
 			World.InputPitch += -0.4f;
 		}

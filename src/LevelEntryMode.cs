@@ -41,11 +41,11 @@ public class LevelEntryMode : AtmosphereMode
 			World.ActiveMode = new ManualMode(World);
 		}
 
-		// Debrise
+		// Debris
 		
-		float maxDebirseAmount = 0.25f;		
+		float maxDebrisAmount = 0.25f;		
 		// Roll shake grows with speed, from half amplitude at zero speed to full at max speed.
-		World.InputRoll += Random.Range(-maxDebirseAmount, maxDebirseAmount) * (0.5f + ((World.ShipVelocity / World.ShipMaxSpeed) * 0.50f));
+		World.InputRoll += Random.Range(-maxDebrisAmount, maxDebrisAmount) * (0.5f + ((World.ShipVelocity / World.ShipMaxSpeed) * 0.50f));
 
 		// Ship Controller
 		World.InputYaw = Input.GetAxis("Horizontal") * 0.2f;

@@ -11,7 +11,7 @@ public class LevelExitMode : AtmosphereMode
 		base.Process();
 
 		// Need to rotate ship to be flat with the ground and point to sky
-		bool viewUpM = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.up).y < World.PrimaryCamera.transform.position.y;
+		bool viewUpsideDown = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.up).y < World.PrimaryCamera.transform.position.y;
 		Vector3 viewRight = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.right) - World.PrimaryCamera.transform.position;
 		Vector3 viewForward = (World.PrimaryCamera.transform.position + World.PrimaryCamera.transform.forward) - World.PrimaryCamera.transform.position;
 
@@ -19,7 +19,7 @@ public class LevelExitMode : AtmosphereMode
 		World.InputVelocity = World.ShipVelocity;
 
 		// Check Camera
-		if (viewUpM)
+		if (viewUpsideDown)
 		{
 			// The 0.05 dead band keeps roll from flipping back and forth around level.
 			if (viewRight.y > 0.05f)

@@ -767,16 +767,16 @@ public class WorldScript : MonoBehaviour {
 		// Automatic ship control override
 		if (IsInAtmosphere() && ShipDestroyed) {
 			// Ship is crashing
-			float x = (PrimaryCamera.transform.position + PrimaryCamera.transform.forward + PrimaryCamera.transform.up).y - PrimaryCamera.transform.position.y;
-			float z = (PrimaryCamera.transform.position + PrimaryCamera.transform.right).y - PrimaryCamera.transform.position.y;
-			if (x > 0) {
+			float pitchTilt = (PrimaryCamera.transform.position + PrimaryCamera.transform.forward + PrimaryCamera.transform.up).y - PrimaryCamera.transform.position.y;
+			float rollTilt = (PrimaryCamera.transform.position + PrimaryCamera.transform.right).y - PrimaryCamera.transform.position.y;
+			if (pitchTilt > 0) {
 				InputPitch = 0.2f + UnityEngine.Random.Range(-0.2f, 0.2f);
-			} else if (x < 0) {
+			} else if (pitchTilt < 0) {
 				InputPitch = -0.2f + UnityEngine.Random.Range(-0.2f, 0.2f);
 			}
-			if (z > 0) {
+			if (rollTilt > 0) {
 				InputRoll = -0.2f + UnityEngine.Random.Range(-0.2f, 0.2f);
-			} else if (z < 0) {
+			} else if (rollTilt < 0) {
 				InputRoll = 0.2f + UnityEngine.Random.Range(-0.2f, 0.2f);
 			}
 			InputYaw = UnityEngine.Random.Range(-0.5f, 0.5f);
@@ -1577,8 +1577,8 @@ public class WorldScript : MonoBehaviour {
 			}
 		}
 		for (float d = 0f; d < scanDistanceMax; d += scanDistanceStep) {
-			Vector3 scanPosLeft = PrimaryCamera.transform.position + PrimaryCamera.transform.right * d;
-			if (scanPosLeft.y < TerrainMain.SampleHeight(scanPosLeft)) {
+			Vector3 scanPosRight = PrimaryCamera.transform.position + PrimaryCamera.transform.right * d;
+			if (scanPosRight.y < TerrainMain.SampleHeight(scanPosRight)) {
 				wingClearanceRight = Mathf.Abs(d) / scanDistanceMax;
 				break;
 			}
@@ -1646,15 +1646,15 @@ public class WorldScript : MonoBehaviour {
 		}
 
 		// Update pilot range text and color
-		int nearestPopulatedShipRangeMeters = (Mathf.CeilToInt(ToMetres(NearestPopulatedShipRange) / 1000f));
+		int nearestPopulatedShipRangeKm = (Mathf.CeilToInt(ToMetres(NearestPopulatedShipRange) / 1000f));
 		if (!IsInAtmosphere() || NearestPopulatedShipRange == float.MaxValue) {
 			CockpitTextPilotRange.text = "<mspace=1.85em>-</mspace> --";
 			CockpitTextPilotRange.color = CockpitTextColorDisabled;
 		} else {
-			CockpitTextPilotRange.text = string.Format("<mspace=1.85em>{0:d1}</mspace> km", nearestPopulatedShipRangeMeters);
-			if (nearestPopulatedShipRangeMeters > 5) {
+			CockpitTextPilotRange.text = string.Format("<mspace=1.85em>{0:d1}</mspace> km", nearestPopulatedShipRangeKm);
+			if (nearestPopulatedShipRangeKm > 5) {
 				CockpitTextPilotRange.color = CockpitTextColorBad;
-			} else if (nearestPopulatedShipRangeMeters > 2) {
+			} else if (nearestPopulatedShipRangeKm > 2) {
 				CockpitTextPilotRange.color = CockpitTextColorMedium;
 			} else {
 				CockpitTextPilotRange.color = IsBlink(4) ? CockpitTextColorFlash : CockpitTextColorGood;
@@ -1735,28 +1735,28 @@ public class WorldScript : MonoBehaviour {
 	}
 	public void SetVerticalMeter(GameObject meter, float value, float max, float basePosition, float maxSize) {
 		// Compute gauge
-		var altMainRect = meter.GetComponent<RectTransform>();
+		var meterRect = meter.GetComponent<RectTransform>();
 		// A negative max mirrors the bar so it grows the other way from basePosition. The bar is
 		// centred at basePosition + size/2, so one edge stays anchored.
 		float size = ((value / max) * maxSize);
 		if (max < 0) {
 			size = -size;
 		}
-		altMainRect.localPosition = new Vector3(altMainRect.localPosition.x, basePosition + (size / 2), altMainRect.localPosition.z);
-		altMainRect.sizeDelta = new Vector2(altMainRect.sizeDelta.x, Mathf.Abs(size));
+		meterRect.localPosition = new Vector3(meterRect.localPosition.x, basePosition + (size / 2), meterRect.localPosition.z);
+		meterRect.sizeDelta = new Vector2(meterRect.sizeDelta.x, Mathf.Abs(size));
 	}
 	public void SetHorizontalMeter(GameObject meter, float value, float max) {
 		SetHorizontalMeter(meter, value, max, -80, 160);
 	}
 	public void SetHorizontalMeter(GameObject meter, float value, float max, float basePosition, float maxSize) {
 		// Compute gauge
-		var altMainRect = meter.GetComponent<RectTransform>();
+		var meterRect = meter.GetComponent<RectTransform>();
 		float size = ((value / max) * maxSize);
 		if (max < 0) {
 			size = -size;
 		}
-		altMainRect.localPosition = new Vector3(basePosition + (size / 2), altMainRect.localPosition.y, altMainRect.localPosition.z);
-		altMainRect.sizeDelta = new Vector2(Mathf.Abs(size), altMainRect.sizeDelta.y);
+		meterRect.localPosition = new Vector3(basePosition + (size / 2), meterRect.localPosition.y, meterRect.localPosition.z);
+		meterRect.sizeDelta = new Vector2(Mathf.Abs(size), meterRect.sizeDelta.y);
 	}
 
 	public void ClearShipMovement() {
@@ -1911,31 +1911,31 @@ public class WorldScript : MonoBehaviour {
 	/// Largest absolute height difference to the 8 neighbours at the given range.
 	/// </summary>
 	private float TerrainContrast(float x, float z, float range) {
-		float tl = TerrainMain.SampleHeight(new Vector3(x, 0, z));
+		float centreHeight = TerrainMain.SampleHeight(new Vector3(x, 0, z));
 		return Mathf.Max(new float[] {
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x, 0, z - range))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x, 0, z + range))),
-			Mathf.Abs(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range)))
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x, 0, z - range))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x, 0, z + range))),
+			Mathf.Abs(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range)))
 		});
 	}
 	/// <summary>
 	/// Mean of the centre height minus each of its 8 neighbours. Positive means a local peak.
 	/// </summary>
 	private float TerrainPeakness(float x, float z, float range) {
-		float tl = TerrainMain.SampleHeight(new Vector3(x, 0, z));
-		return (tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range)) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x, 0, z - range))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x, 0, z + range))) +
-			(tl - TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range)))) / 8f;
+		float centreHeight = TerrainMain.SampleHeight(new Vector3(x, 0, z));
+		return (centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range)) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x, 0, z - range))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x, 0, z + range))) +
+			(centreHeight - TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range)))) / 8f;
 	}
 
 	public void ClearEntities() {
@@ -1966,10 +1966,10 @@ public class WorldScript : MonoBehaviour {
 			List<EntityTurretScript> eligible = new List<EntityTurretScript>();
 			for (int i = Entities.Count - 1; i > -1; i--) {
 				if (Entities[i].Behaviour is EntityTurretScript) {
-					EntityTurretScript wes = (EntityTurretScript)Entities[i].Behaviour;
-					wes.PermittedToFire = false;
-					if (wes.ReadyToFireAtPlayer) {
-						eligible.Add(wes);
+					EntityTurretScript turret = (EntityTurretScript)Entities[i].Behaviour;
+					turret.PermittedToFire = false;
+					if (turret.ReadyToFireAtPlayer) {
+						eligible.Add(turret);
 					}
 				}
 			}
