@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 public class WorldScript : MonoBehaviour {
@@ -366,7 +365,7 @@ public class WorldScript : MonoBehaviour {
 
 		if (TakeScreenshot) {
 			TakeScreenshot = false;
-			string imagePath = Path.Combine(Application.persistentDataPath, "screenshot-" + System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture) + ".png");
+			string imagePath = Path.Combine(Application.persistentDataPath, "screenshot-" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture) + ".png");
 			ScreenCapture.CaptureScreenshot(imagePath);
 		}
 
@@ -842,8 +841,8 @@ public class WorldScript : MonoBehaviour {
 			}
 			RadarCamera.transform.rotation = Quaternion.Euler(new Vector3(0, 0, -PrimaryCamera.transform.rotation.eulerAngles.y));
 			// The full map uses a scale of 80/100, so ±100 world units maps to ±80.
-			RadarMapPlayerMarker.transform.localPosition = RadarMapPlayerMarker.transform.localPosition = new Vector3(PlayerPosition.x / 100f * 80f, PlayerPosition.z / 100f * 80f, -1f);
-			RadarMapPlayerMarker.transform.localRotation = RadarMapPlayerMarker.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, -PrimaryCamera.transform.rotation.eulerAngles.y));
+			RadarMapPlayerMarker.transform.localPosition = new Vector3(PlayerPosition.x / 100f * 80f, PlayerPosition.z / 100f * 80f, -1f);
+			RadarMapPlayerMarker.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, -PrimaryCamera.transform.rotation.eulerAngles.y));
 		}
 
 		// Check terrain collision
@@ -1160,40 +1159,35 @@ public class WorldScript : MonoBehaviour {
 						PrintConsole("<color=red>Usage:</color> rmap (on/off)");
 						break;
 					}
-					bool rdbgenabled = args[0] == "on";
-					DebugRadarMapFullGroup.gameObject.SetActive(rdbgenabled);
+					DebugRadarMapFullGroup.gameObject.SetActive(args[0] == "on");
 					break;
 				case "altfade":
 					if (args.Length != 1) {
 						PrintConsole("<color=red>Usage:</color> altfade (on/off)");
 						break;
 					}
-					bool af = args[0] == "on";
-					EnableAltitudeFade = af;
+					EnableAltitudeFade = args[0] == "on";
 					break;
 				case "fog":
 					if (args.Length != 1) {
 						PrintConsole("<color=red>Usage:</color> fog (on/off)");
 						break;
 					}
-					bool fogsetting = args[0] == "on";
-					EnableFog = fogsetting;
+					EnableFog = args[0] == "on";
 					break;
 				case "spdlimit":
 					if (args.Length != 1) {
 						PrintConsole("<color=red>Usage:</color> spdlimit (on/off)");
 						break;
 					}
-					bool limitSpeed = args[0] == "on";
-					EnableShipSpeedLimits = limitSpeed;
+					EnableShipSpeedLimits = args[0] == "on";
 					break;
 				case "tcol":
 					if (args.Length != 1) {
 						PrintConsole("<color=red>Usage:</color> tcol (on/off)");
 						break;
 					}
-					bool tc = args[0] == "on";
-					EnableTerrainCollision = tc;
+					EnableTerrainCollision = args[0] == "on";
 					break;
 				case "tpe":
 					if (args.Length != 1) {
@@ -1351,7 +1345,7 @@ public class WorldScript : MonoBehaviour {
 				Input.GetAxis("Throttle Up (Trigger)"),
 				Input.GetAxis("Throttle Down (Trigger)"),
 				fpsCurrent,
-				this.InputVelocityEnabled ? "1" : "0"
+				InputVelocityEnabled ? "1" : "0"
 			);
 		}
 		if (DebugTextRight != null) {
@@ -1814,8 +1808,8 @@ public class WorldScript : MonoBehaviour {
 		// The NaN check uses Equals because NaN == NaN is false. Candidates are snapped to a 16 ×
 		// 16 grid, 12.5 units apart. The retry counter is decremented only when a check fails.
 		while (x.Equals(float.NaN) || !CheckNewTurretPos(spawnDistantFromPlayer, new Vector3(x, y, z), ref y, nearestTurretDistance) && tries-- > 0) {
-			x = ((float)UnityEngine.Random.Range(0, tiles) / (float)tiles) * 200f - 100f;
-			z = ((float)UnityEngine.Random.Range(0, tiles) / (float)tiles) * 200f - 100f;
+			x = ((float)UnityEngine.Random.Range(0, tiles) / tiles) * 200f - 100f;
+			z = ((float)UnityEngine.Random.Range(0, tiles) / tiles) * 200f - 100f;
 			y = TerrainMain.SampleHeight(new Vector3(x, 0, z));
 			nearestTurretDistance = float.MaxValue;
 			foreach (var turret in Entities) {

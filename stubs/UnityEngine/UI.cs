@@ -95,8 +95,3 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 }
-
-namespace UnityEngine.SocialPlatforms
-{
-    public interface ISocialPlatform { }
-}
